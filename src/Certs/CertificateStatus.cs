@@ -1,0 +1,7 @@
+namespace ObsaTra.Certs
+{
+    public enum CertificateStatus
+    {
+        Good, Revoked, Unknown
+    }
+}
