@@ -343,7 +343,7 @@ namespace ObsaTra.Certs
 
             switch (resp.Status)
             {
-                case OcspRespGenerator.Successful:
+                case OCSPRespGenerator.Successful:
 
                     BasicOcspResp basicResponse = (BasicOcspResp)resp.GetResponseObject();
 
