@@ -1,0 +1,58 @@
+using System;
+using System.Security.Cryptography.X509Certificates;
+using ObsaTra.Certs;
+using ObsaTra.Exceptions;
+using Org.BouncyCastle.Asn1.X509;
+using Xunit;
+
+namespace Security.Tests
+{
+    [Collection("pki")]
+    public class CertValidatorTests
+    {
+        private readonly PkiFixture pki;
+        private readonly CertValidator validator = new CertValidator();
+
+        public CertValidatorTests(PkiFixture pki) { this.pki = pki; }
+
+        [Fact]
+        public void CadenaDeCertificacionConsultaLaRevocacion()
+        {
+            Assert.True(validator.VerificarCadenaCertificacion(pki.Cert("good"), out X509ChainStatus[] status));
+            Assert.Empty(status);
+
+            Assert.False(validator.VerificarCadenaCertificacion(pki.Cert("revoked"), out status));
+            Assert.Contains(status, s => s.Status == X509ChainStatusFlags.Revoked);
+        }
+
+        [Fact]
+        public void UsoDelCertificado()
+        {
+            Assert.True(validator.VerificarUsoCertificado(pki.Cert("good"), X509KeyUsageFlags.DigitalSignature));
+            Assert.False(validator.VerificarUsoCertificado(pki.Cert("good"), X509KeyUsageFlags.KeyEncipherment));
+            var e = Assert.Throws<Exception>(() => validator.VerificarUsoCertificado(pki.Cert("bare"), X509KeyUsageFlags.DigitalSignature));
+            Assert.Contains("Uso del Certificado", e.Message);
+        }
+
+        [Fact]
+        public void RevocacionPorCrl()
+        {
+            Assert.False(validator.CertificadoRevocadoPorCrl(pki.Cert("good"), out CrlReason razon));
+            Assert.Null(razon);
+
+            Assert.True(validator.CertificadoRevocadoPorCrl(pki.Cert("revoked"), out razon));
+            Assert.Equal(new CrlReason(CrlReason.KeyCompromise), razon);
+
+            Assert.Throws<CrlNotFoundException>(() => validator.CertificadoRevocadoPorCrl(pki.Cert("bare"), out razon));
+        }
+
+        [Fact]
+        public void RevocacionPorOcsp()
+        {
+            Assert.Equal(CertificateStatus.Good, validator.CertificadoRevocadoPorOCSP(pki.Cert("good")));
+            Assert.Equal(CertificateStatus.Revoked, validator.CertificadoRevocadoPorOCSP(pki.Cert("revoked")));
+            var e = Assert.Throws<Exception>(() => validator.CertificadoRevocadoPorOCSP(pki.Cert("bare")));
+            Assert.Equal("No hay respondedores OCSP registrados", e.Message);
+        }
+    }
+}
