@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 using System.Xml;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Crypto;
@@ -515,7 +516,11 @@ namespace ObsaTra.Certs
 
         private bool VerificarFirmaTSL(XmlDocument xmlDocument)
         {
-            return true;
+            XmlNodeList firmas = xmlDocument.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl);
+            if (firmas.Count == 0) return false;
+            SignedXml signedXml = new SignedXml(xmlDocument);
+            signedXml.LoadXml((XmlElement)firmas[0]);
+            return signedXml.CheckSignature();
         }
 
         #endregion

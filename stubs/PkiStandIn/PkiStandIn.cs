@@ -1,12 +1,17 @@
 // Stand-in for a certification authority's servers, which can't be had here: its CRL
-// distribution point (GET /crl) and its OCSP responder (POST /ocsp), on http://127.0.0.1:<port>/.
+// distribution point (GET /crl) and its OCSP responder (POST /ocsp), on http://127.0.0.1:<port>/;
+// also for a time-stamping authority (POST /tsa, RFC 3161) and a TSL publisher (GET /tsl, signed by the CA).
 // Each start makes a new CA, trusts it in the current user's Root store until it is disposed,
 // and writes the certificates it issues to a folder: ca.cer, good.cer, revoked.cer, bare.cer.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Text;
+using System.Xml;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
@@ -14,7 +19,9 @@ using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Ocsp;
 using Org.BouncyCastle.Security;
+using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.X509;
+using Org.BouncyCastle.X509.Store;
 using BcCertificate = Org.BouncyCastle.X509.X509Certificate;
 
 namespace PkiStandIn
@@ -23,7 +30,7 @@ namespace PkiStandIn
     {
         private readonly SecureRandom random = new SecureRandom();
         private readonly AsymmetricCipherKeyPair caKey, leafKey;
-        private readonly BcCertificate caCert;
+        private readonly BcCertificate caCert, tsaCert;
         private readonly X509Certificate2 trustedRoot;
         private readonly HashSet<BigInteger> issued = new HashSet<BigInteger>();
         private readonly Dictionary<BigInteger, (DateTime when, int reason)> revoked = new Dictionary<BigInteger, (DateTime, int)>();
@@ -52,6 +59,8 @@ namespace PkiStandIn
             revoked[revokedCert.SerialNumber] = (DateTime.UtcNow, CrlReason.KeyCompromise);
             File.WriteAllBytes(Path.Combine(folder, "revoked.cer"), revokedCert.GetEncoded());
             File.WriteAllBytes(Path.Combine(folder, "bare.cer"), IssueLeaf("bare", false).GetEncoded());
+            tsaCert = Issue(caCert.SubjectDN, new X509Name("CN=TSA, O=PkiStandIn"), leafKey.Public, gen =>
+                gen.AddExtension(X509Extensions.ExtendedKeyUsage, true, new ExtendedKeyUsage(KeyPurposeID.IdKPTimeStamping)));
 
             trustedRoot = X509CertificateLoader.LoadCertificate(caCert.GetEncoded());
             using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
@@ -117,6 +126,16 @@ namespace PkiStandIn
                     body = Ocsp(ReadBody(context.Request));
                     response.ContentType = "application/ocsp-response";
                 }
+                else if (method == "POST" && path == "/tsa")
+                {
+                    body = Tsa(ReadBody(context.Request));
+                    response.ContentType = "application/timestamp-reply";
+                }
+                else if (method == "GET" && path == "/tsl")
+                {
+                    body = Tsl();
+                    response.ContentType = "application/xml";
+                }
                 else
                 {
                     response.StatusCode = 404;
@@ -160,6 +179,32 @@ namespace PkiStandIn
             }
             BasicOcspResp basic = gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", caKey.Private, random), null, DateTime.UtcNow);
             return new OCSPRespGenerator().Generate(OCSPRespGenerator.Successful, basic).GetEncoded();
+        }
+
+        private byte[] Tsa(byte[] request)
+        {
+            var tokens = new TimeStampTokenGenerator(leafKey.Private, tsaCert, TspAlgorithms.Sha256, "1.2.3.4.1");
+            tokens.SetCertificates(X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(new[] { tsaCert })));
+            return new TimeStampResponseGenerator(tokens, TspAlgorithms.Allowed)
+                .Generate(new TimeStampRequest(request), new BigInteger(63, random), DateTime.UtcNow).GetEncoded();
+        }
+
+        // A trusted-service status list in the ETSI TSL namespace that lists the CA, with an enveloped XML-DSig signature by the CA.
+        private byte[] Tsl()
+        {
+            var doc = new XmlDocument { PreserveWhitespace = true };
+            doc.LoadXml("<tsl:TrustServiceStatusList xmlns:tsl=\"http://uri.etsi.org/02231/v2#\"><tsl:X509Certificate>"
+                + Convert.ToBase64String(caCert.GetEncoded()) + "</tsl:X509Certificate></tsl:TrustServiceStatusList>");
+            using var rsa = RSA.Create();
+            rsa.ImportParameters(DotNetUtilities.ToRSAParameters((Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters)caKey.Private));
+            var signed = new SignedXml(doc) { SigningKey = rsa };
+            var reference = new Reference("");
+            reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+            signed.AddReference(reference);
+            signed.KeyInfo.AddClause(new KeyInfoX509Data(trustedRoot));
+            signed.ComputeSignature();
+            doc.DocumentElement.AppendChild(doc.ImportNode(signed.GetXml(), true));
+            return Encoding.UTF8.GetBytes(doc.OuterXml);
         }
 
         public void Dispose()

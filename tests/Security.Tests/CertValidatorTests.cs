@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using ObsaTra.Certs;
 using ObsaTra.Exceptions;
@@ -53,6 +55,22 @@ namespace Security.Tests
             Assert.Equal(CertificateStatus.Revoked, validator.CertificadoRevocadoPorOCSP(pki.Cert("revoked")));
             var e = Assert.Throws<Exception>(() => validator.CertificadoRevocadoPorOCSP(pki.Cert("bare")));
             Assert.Equal("No hay respondedores OCSP registrados", e.Message);
+        }
+
+        [Fact]
+        public void MembresiaEnLaTsl()
+        {
+            Assert.True(validator.ValidateTSL(pki.Cert("good"), pki.BaseUrl + "tsl"));
+
+            string tsl = new HttpClient().GetStringAsync(pki.BaseUrl + "tsl").Result;
+            string alterada = Path.Combine(pki.Folder, "alterada.xml");
+            File.WriteAllText(alterada, tsl.Replace("<tsl:X509Certificate>",
+                "<tsl:X509Certificate>" + Convert.ToBase64String(pki.Cert("bare").RawData) + "</tsl:X509Certificate><tsl:X509Certificate>"));
+            var e = Assert.Throws<Exception>(() => validator.ValidateTSL(pki.Cert("good"), new Uri(alterada).AbsoluteUri));
+            Assert.StartsWith("La verificación de la firma del documento TSL ha fallado", e.Message);
+
+            e = Assert.Throws<Exception>(() => validator.ValidateTSL(pki.Cert("ca"), pki.BaseUrl + "tsl"));
+            Assert.Equal("No se puede encontrar el certificado emisor", e.Message);
         }
     }
 }
