@@ -100,8 +100,10 @@ namespace PkiStandIn
             gen.SetPublicKey(publicKey);
             extensions(gen);
             issued.Add(serial);
-            return gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", caKey.Private, random));
+            return gen.Generate(CaSigner());
         }
+
+        private ISignatureFactory CaSigner() => new Asn1SignatureFactory("SHA256WITHRSA", caKey.Private, random);
 
         private void OnRequest(IAsyncResult result)
         {
@@ -161,7 +163,7 @@ namespace PkiStandIn
             foreach (var entry in revoked)
                 gen.AddCrlEntry(entry.Key, entry.Value.when, entry.Value.reason);
             gen.AddExtension(X509Extensions.CrlNumber, false, new CrlNumber(BigInteger.ValueOf(DateTime.UtcNow.Ticks)));
-            return gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", caKey.Private, random)).GetEncoded();
+            return gen.Generate(CaSigner()).GetEncoded();
         }
 
         private byte[] Ocsp(byte[] request)
@@ -177,7 +179,7 @@ namespace PkiStandIn
                     status = CertificateStatus.Good;
                 gen.AddResponse(id, status);
             }
-            BasicOcspResp basic = gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", caKey.Private, random), null, DateTime.UtcNow);
+            BasicOcspResp basic = gen.Generate(CaSigner(), null, DateTime.UtcNow);
             return new OCSPRespGenerator().Generate(OCSPRespGenerator.Successful, basic).GetEncoded();
         }
 
