@@ -117,6 +117,20 @@ namespace ObsaTra.Certs
 
             var bcX509crl = new Org.BouncyCastle.X509.X509Crl(certList);
 
+            X509Chain chain = new X509Chain();
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            chain.Build(x509Certificate2);
+            if (chain.ChainElements.Count < 2)
+                throw new CertNotFoundException("No se puede validar la CRL por que no se puede obtener el certificado del emisor");
+            try
+            {
+                bcX509crl.Verify(bcX509parser.ReadCertificate(chain.ChainElements[1].Certificate.RawData).GetPublicKey());
+            }
+            catch (Exception ex)
+            {
+                throw new CRLValidationException("La firma de la CRL no corresponde al emisor del certificado", ex);
+            }
+
             if (!bcX509crl.IsRevoked(bcX509Certificate))
             {
                 razonRevocacion = null;
@@ -195,7 +209,7 @@ namespace ObsaTra.Certs
                 {
                     OcspReq req = GenerateOcspRequest(bcIssuerCertificate, bcX509Certificate.SerialNumber);
                     byte[] binaryResp = PostData(url, req.GetEncoded(), "application/ocsp-request", "application/ocsp-response");
-                    CertificateStatus status = ProcessOcspResponse(bcX509Certificate, bcIssuerCertificate, binaryResp);
+                    CertificateStatus status = ProcessOcspResponse(bcX509Certificate, bcIssuerCertificate, binaryResp, req);
                     return status;
                 }
                 catch (Exception e)
@@ -283,10 +297,10 @@ namespace ObsaTra.Certs
 
             ArrayList oids = new ArrayList();
             Hashtable values = new Hashtable();
-            oids.Add(OcspObjectIdentifiers.PkixOcsp);
+            oids.Add(OcspObjectIdentifiers.PkixOcspNonce);
 
-            var octets = new DerOctetString(new DerOctetString(new byte[] { 1, 3, 6, 1, 5, 5, 7, 48, 1, 1 }));
-            values.Add(OcspObjectIdentifiers.PkixOcsp, new Org.BouncyCastle.Asn1.X509.X509Extension(false, octets));
+            var octets = new DerOctetString(new DerOctetString(RandomNumberGenerator.GetBytes(16)));
+            values.Add(OcspObjectIdentifiers.PkixOcspNonce, new Org.BouncyCastle.Asn1.X509.X509Extension(false, octets));
 
             gen.SetRequestExtensions(new X509Extensions(oids, values));
 
@@ -337,7 +351,7 @@ namespace ObsaTra.Certs
 
         private CertificateStatus ProcessOcspResponse(
             Org.BouncyCastle.X509.X509Certificate eeCert, Org.BouncyCastle.X509.X509Certificate issuerCert,
-            Byte[] binaryResp)
+            Byte[] binaryResp, OcspReq req)
         {
             OcspResp resp = new OcspResp(binaryResp);
             CertificateStatus retVal = CertificateStatus.Unknown;
@@ -350,11 +364,19 @@ namespace ObsaTra.Certs
 
                     ValidateResponse(basicResponse, issuerCert);
 
+                    Asn1OctetString nonce = basicResponse.GetExtensionValue(OcspObjectIdentifiers.PkixOcspNonce);
+                    if (nonce != null && !nonce.Equals(req.GetExtensionValue(OcspObjectIdentifiers.PkixOcspNonce)))
+                    {
+                        throw new Exception("Invalid OCSP nonce");
+                    }
+
                     if (basicResponse.Responses.Length == 1)
                     {
                         SingleResp sr = basicResponse.Responses[0];
 
                         ValidateCertificateId(issuerCert, eeCert, sr.GetCertID());
+                        ValidateThisUpdate(sr);
+                        ValidateNextUpdate(sr);
 
                         object o = sr.GetCertStatus();
 
@@ -415,7 +437,7 @@ namespace ObsaTra.Certs
             {
                 DateTime dt_nextupdate = resp.NextUpdate.Value;
 
-                if (dt_nextupdate.Ticks <= DateTime.Now.Ticks)
+                if (dt_nextupdate.Ticks <= DateTime.UtcNow.Ticks)
                 {
 
                     throw new Exception("Invalid next update.");
@@ -429,7 +451,7 @@ namespace ObsaTra.Certs
         {
             DateTime dt_thisupdate = resp.ThisUpdate;
 
-            if (Math.Abs(dt_thisupdate.Ticks - DateTime.Now.Ticks) > MaxClockSkew)
+            if (Math.Abs(dt_thisupdate.Ticks - DateTime.UtcNow.Ticks) > TimeSpan.FromMilliseconds(MaxClockSkew).Ticks)
             {
                 throw new Exception("Max clock skew reached.");
             }
@@ -503,7 +525,7 @@ namespace ObsaTra.Certs
                 string intermediateCACertString = node.InnerText;
                 X509Certificate2 intermediateCert = new X509Certificate2(Convert.FromBase64String(intermediateCACertString));
 
-                if (intermediateCert.SerialNumber.Equals(x509issuer.SerialNumber))
+                if (Arrays.AreEqual(intermediateCert.RawData, x509issuer.RawData))
                 {
                     response = true;
                     break;
@@ -520,7 +542,12 @@ namespace ObsaTra.Certs
             if (firmas.Count == 0) return false;
             SignedXml signedXml = new SignedXml(xmlDocument);
             signedXml.LoadXml((XmlElement)firmas[0]);
-            return signedXml.CheckSignature();
+            foreach (KeyInfoClause clausula in signedXml.KeyInfo)
+            {
+                if (clausula is KeyInfoX509Data datos && datos.Certificates.Count > 0)
+                    return signedXml.CheckSignature((X509Certificate2)datos.Certificates[0], false);
+            }
+            return false;
         }
 
         #endregion

@@ -4,6 +4,8 @@ using System.Net;
 using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Digests;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Security;
 
 namespace ObsaTra.Timestamp
 {
@@ -16,7 +18,7 @@ namespace ObsaTra.Timestamp
             reqGenerator.SetCertReq(true);
 
             byte[] digest = getMessageDigest(data, oidAlgorithm);
-            TimeStampRequest singleTsRequest = reqGenerator.Generate(oidAlgorithm, digest);
+            TimeStampRequest singleTsRequest = reqGenerator.Generate(oidAlgorithm, digest, new BigInteger(64, new SecureRandom()));
 
             byte[] requestBytes = singleTsRequest.GetEncoded();
 
@@ -33,8 +35,11 @@ namespace ObsaTra.Timestamp
             Stream input = new BufferedStream(webResponse.GetResponseStream());
             TimeStampResponse tsResponse = new TimeStampResponse(input); 
             input.Close();
+            tsResponse.Validate(singleTsRequest);
 
             TimeStampToken timeStampToken = tsResponse.TimeStampToken;
+            if (timeStampToken == null)
+                throw new Exception("La TSA rechazó la solicitud: " + tsResponse.GetStatusString());
 
             return timeStampToken;
         }

@@ -12,6 +12,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Xml;
+using Org.BouncyCastle.Asn1.Ocsp;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
@@ -50,7 +51,7 @@ namespace PkiStandIn
             caCert = Issue(caName, caName, caKey.Public, gen =>
             {
                 gen.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(true));
-                gen.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(KeyUsage.KeyCertSign | KeyUsage.CrlSign));
+                gen.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(KeyUsage.KeyCertSign | KeyUsage.CrlSign | KeyUsage.DigitalSignature));
             });
             Directory.CreateDirectory(folder);
             File.WriteAllBytes(Path.Combine(folder, "ca.cer"), caCert.GetEncoded());
@@ -169,7 +170,11 @@ namespace PkiStandIn
         private byte[] Ocsp(byte[] request)
         {
             var gen = new BasicOcspRespGenerator(new RespID(caCert.SubjectDN));
-            foreach (Req req in new OcspReq(request).GetRequestList())
+            var ocspReq = new OcspReq(request);
+            var nonce = ocspReq.RequestExtensions?.GetExtension(OcspObjectIdentifiers.PkixOcspNonce);
+            if (nonce != null)
+                gen.SetResponseExtensions(new X509Extensions(new Dictionary<object, object> { { OcspObjectIdentifiers.PkixOcspNonce, nonce } }));
+            foreach (Req req in ocspReq.GetRequestList())
             {
                 CertificateID id = req.GetCertID();
                 CertificateStatus status = new UnknownStatus();
@@ -187,7 +192,7 @@ namespace PkiStandIn
         {
             var tokens = new TimeStampTokenGenerator(leafKey.Private, tsaCert, TspAlgorithms.Sha256, "1.2.3.4.1");
             tokens.SetCertificates(X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(new[] { tsaCert })));
-            return new TimeStampResponseGenerator(tokens, TspAlgorithms.Allowed)
+            return new TimeStampResponseGenerator(tokens, new[] { TspAlgorithms.Sha256, TspAlgorithms.Sha384, TspAlgorithms.Sha512 })
                 .Generate(new TimeStampRequest(request), new BigInteger(63, random), DateTime.UtcNow).GetEncoded();
         }
 
@@ -199,14 +204,20 @@ namespace PkiStandIn
                 + Convert.ToBase64String(caCert.GetEncoded()) + "</tsl:X509Certificate></tsl:TrustServiceStatusList>");
             using var rsa = RSA.Create();
             rsa.ImportParameters(DotNetUtilities.ToRSAParameters((Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters)caKey.Private));
-            var signed = new SignedXml(doc) { SigningKey = rsa };
+            return Encoding.UTF8.GetBytes(Sign(doc, rsa, trustedRoot));
+        }
+
+        // Appends to the document an enveloped XML-DSig signature by the key, with the signer's certificate in its KeyInfo.
+        public static string Sign(XmlDocument doc, RSA key, X509Certificate2 signer)
+        {
+            var signed = new SignedXml(doc) { SigningKey = key };
             var reference = new Reference("");
             reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
             signed.AddReference(reference);
-            signed.KeyInfo.AddClause(new KeyInfoX509Data(trustedRoot));
+            signed.KeyInfo.AddClause(new KeyInfoX509Data(signer));
             signed.ComputeSignature();
             doc.DocumentElement.AppendChild(doc.ImportNode(signed.GetXml(), true));
-            return Encoding.UTF8.GetBytes(doc.OuterXml);
+            return doc.OuterXml;
         }
 
         public void Dispose()

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Net.Http;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Xml;
 using ObsaTra.Certs;
 using ObsaTra.Exceptions;
 using Org.BouncyCastle.Asn1.X509;
@@ -46,6 +49,7 @@ namespace Security.Tests
             Assert.Equal(new CrlReason(CrlReason.KeyCompromise), razon);
 
             Assert.Throws<CrlNotFoundException>(() => validator.CertificadoRevocadoPorCrl(pki.Cert("bare"), out razon));
+            Assert.Throws<CRLValidationException>(() => validator.CertificadoRevocadoPorCrl(pki.DeOtraCa, out razon));
         }
 
         [Fact]
@@ -68,6 +72,17 @@ namespace Security.Tests
                 "<tsl:X509Certificate>" + Convert.ToBase64String(pki.Cert("bare").RawData) + "</tsl:X509Certificate><tsl:X509Certificate>"));
             var e = Assert.Throws<Exception>(() => validator.ValidateTSL(pki.Cert("good"), new Uri(alterada).AbsoluteUri));
             Assert.StartsWith("La verificación de la firma del documento TSL ha fallado", e.Message);
+
+            var doc = new XmlDocument { PreserveWhitespace = true };
+            doc.LoadXml(tsl);
+            doc.DocumentElement.RemoveChild(doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
+            using var rsa = RSA.Create(2048);
+            var otro = new CertificateRequest("CN=Otro", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow.AddHours(-1), DateTimeOffset.UtcNow.AddHours(1));
+            File.WriteAllText(alterada, PkiStandIn.PkiStandIn.Sign(doc, rsa, otro));
+            e = Assert.Throws<Exception>(() => validator.ValidateTSL(pki.Cert("good"), new Uri(alterada).AbsoluteUri));
+            Assert.StartsWith("La verificación de la firma del documento TSL ha fallado", e.Message);
+
+            Assert.False(validator.ValidateTSL(pki.DeOtraCa, pki.BaseUrl + "tsl"));
 
             e = Assert.Throws<Exception>(() => validator.ValidateTSL(pki.Cert("ca"), pki.BaseUrl + "tsl"));
             Assert.Equal("No se puede encontrar el certificado emisor", e.Message);

@@ -24,6 +24,9 @@ namespace Security.Tests
 
             var e = Assert.Throws<Exception>(() => new TimestampUtil().ObtenerTimestamp(datos, "1.2.3.4", pki.BaseUrl + "tsa"));
             Assert.Equal("Algoritmo no soportado.", e.Message);
+
+            e = Assert.Throws<Exception>(() => new TimestampUtil().ObtenerTimestamp(datos, TspAlgorithms.Sha1, pki.BaseUrl + "tsa"));
+            Assert.StartsWith("La TSA rechazó la solicitud", e.Message);
         }
     }
 }
