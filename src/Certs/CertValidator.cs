@@ -245,7 +245,7 @@ namespace ObsaTra.Certs
                         (Asn1Sequence)elements.Current;
                     DerObjectIdentifier ai =
                         (DerObjectIdentifier)AccessDescription[0];
-                    if (ai.Id.Equals("1.3.6.1.5.5.7.48.1")) // OCSP ID
+                    if (ai.Equals(X509ObjectIdentifiers.OcspAccessMethod))
                     {
                         Asn1TaggedObject ato =
                             (Asn1TaggedObject)AccessDescription[1];
