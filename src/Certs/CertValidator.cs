@@ -71,16 +71,16 @@ namespace ObsaTra.Certs
 
             bcX509Certificate = bcX509parser.ReadCertificate(x509Certificate2.RawData);
 
-            IList<string> ods = new List<string>();
+            IList<string> crlUrls = new List<string>();
             Asn1InputStream input = new Asn1InputStream(x509Certificate2.RawData);
 
             Asn1Sequence s = (Asn1Sequence)input.ReadObject();
-            X509CertificateStructure capa = X509CertificateStructure.GetInstance(s);
-            TbsCertificateStructure o = capa.TbsCertificate;
-            X509Extensions e = o.Extensions;
-            if (e != null)
+            X509CertificateStructure certificateStructure = X509CertificateStructure.GetInstance(s);
+            TbsCertificateStructure tbsCertificate = certificateStructure.TbsCertificate;
+            X509Extensions extensions = tbsCertificate.Extensions;
+            if (extensions != null)
             {
-                Org.BouncyCastle.Asn1.X509.X509Extension ext = e.GetExtension(X509Extensions.CrlDistributionPoints);
+                Org.BouncyCastle.Asn1.X509.X509Extension ext = extensions.GetExtension(X509Extensions.CrlDistributionPoints);
 
                 if (ext != null)
                 {
@@ -98,17 +98,17 @@ namespace ObsaTra.Certs
                             foreach (GeneralName name in names)
                             {
                                 DerIA5String derStr = DerIA5String.GetInstance(name.Name);
-                                ods.Add(derStr.GetString());
+                                crlUrls.Add(derStr.GetString());
                             }
                         }
                     }
                 }
             }
 
-            if (ods.Count == 0) throw new CrlNotFoundException("El certificado no tiene rutas crl, no se puede validar revocación por crl");
+            if (crlUrls.Count == 0) throw new CrlNotFoundException("El certificado no tiene rutas crl, no se puede validar revocación por crl");
 
             WebClient webClient = new WebClient();
-            Byte[] crlByteData = webClient.DownloadData(ods[0]);
+            Byte[] crlByteData = webClient.DownloadData(crlUrls[0]);
             input = new Asn1InputStream(crlByteData);
 
             Asn1Sequence seq = (Asn1Sequence)input.ReadObject();
@@ -136,10 +136,10 @@ namespace ObsaTra.Certs
                 razonRevocacion = null;
                 return false;
             }
-            var crl = bcX509crl.GetRevokedCertificate(bcX509Certificate.SerialNumber);
-            if (crl.HasExtensions)
+            var revokedEntry = bcX509crl.GetRevokedCertificate(bcX509Certificate.SerialNumber);
+            if (revokedEntry.HasExtensions)
             {
-                Asn1OctetString extOctetString = (Asn1OctetString)crl.GetExtensionValue(X509Extensions.ReasonCode);
+                Asn1OctetString extOctetString = (Asn1OctetString)revokedEntry.GetExtensionValue(X509Extensions.ReasonCode);
 
                 if (extOctetString != null)
                 {
@@ -378,17 +378,17 @@ namespace ObsaTra.Certs
                         ValidateThisUpdate(sr);
                         ValidateNextUpdate(sr);
 
-                        object o = sr.GetCertStatus();
+                        object certStatus = sr.GetCertStatus();
 
-                        if (o == Org.BouncyCastle.Ocsp.CertificateStatus.Good)
+                        if (certStatus == Org.BouncyCastle.Ocsp.CertificateStatus.Good)
                         {
                             retVal = CertificateStatus.Good;
                         }
-                        else if (o is RevokedStatus)
+                        else if (certStatus is RevokedStatus)
                         {
                             retVal = CertificateStatus.Revoked;
                         }
-                        else if (o is UnknownStatus)
+                        else if (certStatus is UnknownStatus)
                         {
                             retVal = CertificateStatus.Unknown;
                         }
