@@ -139,15 +139,14 @@ namespace ObsaTra.Certs
             var revokedEntry = bcX509crl.GetRevokedCertificate(bcX509Certificate.SerialNumber);
             if (revokedEntry.HasExtensions)
             {
-                Asn1OctetString extOctetString = (Asn1OctetString)revokedEntry.GetExtensionValue(X509Extensions.ReasonCode);
+                Asn1OctetString extOctetString = revokedEntry.GetExtensionValue(X509Extensions.ReasonCode);
 
                 if (extOctetString != null)
                 {
 
                     DerEnumerated de = (DerEnumerated)Org.BouncyCastle.X509.Extension.X509ExtensionUtilities.FromExtensionValue(extOctetString);
 
-                    CrlReason cr = new CrlReason(de);
-                    razonRevocacion = cr;
+                    razonRevocacion = new CrlReason(de);
 
                 }
                 else
@@ -209,8 +208,7 @@ namespace ObsaTra.Certs
                 {
                     OcspReq req = GenerateOcspRequest(bcIssuerCertificate, bcX509Certificate.SerialNumber);
                     byte[] binaryResp = PostData(url, req.GetEncoded(), "application/ocsp-request", "application/ocsp-response");
-                    CertificateStatus status = ProcessOcspResponse(bcX509Certificate, bcIssuerCertificate, binaryResp, req);
-                    return status;
+                    return ProcessOcspResponse(bcX509Certificate, bcIssuerCertificate, binaryResp, req);
                 }
                 catch (Exception e)
                 {
